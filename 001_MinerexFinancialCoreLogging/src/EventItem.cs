@@ -42,6 +42,46 @@ namespace Minerex.Financial.Core.Logging
 			: this((string)info.GetString("LogLinkInfo"))
 		{
 		}
+
+		/// <summary>
+		/// Reads back what EncodeLogLinkInfo writes. Such an event stands for one written elsewhere:
+		/// events logged on it take its ids, but it is never written itself.
+		/// </summary>
+		internal EventItem(string linkInfo)
+		{
+			string[] ids = linkInfo.Split(LinkInfoSeparator);
+			transactionId = new Guid(ids[0]);
+			msgId = new Guid(ids[1]);
+		}
+
+		/// <summary>
+		/// Walks the context chain from the newest item: each property goes into the properties used
+		/// for filtering (the newest SessionIdentifier also gives the session id), and the first event
+		/// met is the one this event follows, giving the previous and transaction ids.
+		/// </summary>
+		private void LinkEventAndFoldProperties()
+		{
+			ContextItem item = context;
+			while (item is PropertyContextItem)
+			{
+				PropertyContextItem property = (PropertyContextItem)item;
+				string value = property.GetValueAsString();
+				properties.Add(property.PropertyName, value);
+				if (sessionId == Guid.Empty && property.PropertyName == SessionIdProperty)
+					sessionId = new Guid(value);
+				item = property.Previous;
+			}
+
+			EventItem previousEvent = item as EventItem;
+			if (previousEvent != null)
+			{
+				// A decoded link has no context of its own: it gives its ids but is not written.
+				if (previousEvent.context != null)
+					previous = previousEvent;
+				previousId = previousEvent.Id;
+				transactionId = previousEvent.TransactionId;
+			}
+		}
 		#endregion
 
 		#region Readonly variables

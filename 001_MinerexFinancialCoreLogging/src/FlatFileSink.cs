@@ -40,6 +40,7 @@ namespace Minerex.Financial.Core.Logging
 
 		internal const string EndMsgCategory = "EndMsg";
 		internal const string GapMsgCategory = "GapMsg";
+		internal const string ProcessMsgCategory = "ProcessMsg";
 		internal const string ProcIdStr = "ProcessIdentifier=";
 
 		//Formatting Fields
@@ -96,11 +97,16 @@ namespace Minerex.Financial.Core.Logging
 		}
 
 		/// <summary>
-		/// Process messages leave the buffer empty, so nothing is written for them to the file.
+		/// The process record: its id and start time, then the process properties.
 		/// </summary>
 		public override void StartProcessMessage(string msgId, DateTime startTime)
 		{
 			curMessage.Length = 0;
+
+			curMessage.Append(ProcessMsgCategory).Append(separator)
+				.Append(startTime.ToString(timeFormat, DateTimeFormatInfo.InvariantInfo)).Append(separator)
+				.Append(ProcIdStr).Append(msgId).Append(separator)
+				.Append(Environment.NewLine);
 		}
 
 		public override void StartGapMessage(Guid msgId, int gapCount, DateTime gapTime, string procId)

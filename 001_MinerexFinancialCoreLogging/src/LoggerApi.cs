@@ -7,7 +7,6 @@ using Minerex.Financial.Core.Logging.Common;
 #region using Configuration
 using System.Configuration;
 #endregion
-using Minerex.Financial.Core.Logging.LoggingInterfaceConstants;
 namespace Minerex.Financial.Core.Logging
 {
 	#region class LoggerApi

@@ -42,11 +42,12 @@ namespace Minerex.Financial.Core.Logging
 			ContextItem context = null;
 			while (running)
 			{
-				// Waits only when both queues are empty. Producers must pulse the queue object
-				// under the same lock, or the thread sleeps until the next pulse.
+				// Waits only while running and both queues are empty, so a stop pulsed before the
+				// wait is not missed. Producers must pulse the queue object under the same lock,
+				// or the thread sleeps until the next pulse.
 				lock(queue)
 				{
-					if (queue.EventCount == 0 && queue.CompletedEventCount == 0)
+					if (running && queue.EventCount == 0 && queue.CompletedEventCount == 0)
 						Monitor.Wait(queue);
 				}
 				// Holding this lock while persisting keeps filter updates, which also lock this,

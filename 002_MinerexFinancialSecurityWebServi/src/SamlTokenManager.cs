@@ -337,6 +337,27 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         }
 
         /// <summary>
+        ///   Return the URN of the method by which the base token's holder was authenticated.
+        /// </summary>
+        /// <param name="key">The key algorithm for the requester's proof key.</param>
+        /// <param name="baseToken">
+        ///   The baseToken provided by the original caller to
+        ///   the STS in order to request an issued token.
+        /// </param>
+        /// <returns>The authentication method URN: password for a username token, the SAML token's own
+        /// method for a SAML token, otherwise unspecified.</returns>
+        public virtual string GetSamlAuthenticationMethod(KeyAlgorithm key, SecurityToken baseToken)
+        {
+            if (baseToken is UsernameToken)
+                return SAMLConstants.Uris.AuthenticationMethodPassword;
+
+            if (baseToken is TFSamlToken)
+                return (baseToken as TFSamlToken).AuthenticationMethod;
+
+            return SAMLConstants.Uris.AuthenticationMethodUnspecified;
+        }
+
+        /// <summary>
         ///   Return a new SamlSubject based on the supplied input token.
         /// </summary>
         /// <param name="key">
@@ -357,7 +378,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             // Create and return the NameIdentifier
             SamlNameIdentifier nameIden = this.GetSamlNameIdentifier(key, baseToken);
             // Always uses the holder-of-key confirmation bound to the requester's proof key.
-            return new SamlSubject(SamlUtilities.HolderOfKey, nameIden, key);
+            return new SamlSubject(SAMLConstants.Uris.ConfirmationMethodHolderOfKey, nameIden, key);
         }
 
         /// <summary>
@@ -375,7 +396,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 // Takes the first value of the Token attribute; throws if that attribute is
                 // missing or has no values.
                 identity.Token =
-                    (token.Attributes["http://security.schemas.tfn.minerex.com/Principal/2007-01-25/#Token"])
+                    (token.Attributes[SAMLConstants.SamlAttributeUris.TfIdentity.PrincipalNamespace + "#" + SAMLConstants.SamlAttributeNames.TfIdentity.Token])
                             .AttributeValue[0];
 
                 identity.SubId = token.Subject.NameIdentifier.Value;
@@ -456,8 +477,8 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 {
                     // Only SAML AttributeValue children are accepted; any other element child
                     // throws, while text and comment nodes are skipped.
-                    if ((node.LocalName == SAML.Elements.AttributeValue) &&
-                        (node.NamespaceURI == SAML.SamlNameSpaceUri))
+                    if ((node.LocalName == SAMLConstants.ElementNames.AttributeValue) &&
+                        (node.NamespaceURI == SAMLConstants.NamespaceURI))
                     {
                         // This is a valid attribute value
                         values.Add(node.InnerText);
@@ -632,9 +653,9 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         private string GetTokenAssertionId(XmlElement element)
         {
             // Get some required information out of the assertion begin
-            SamlUtilities.VerifySamlXmlElement(element, "element", SAML.Elements.Assertion);
+            SamlUtilities.VerifySamlXmlElement(element, "element", SAMLConstants.ElementNames.Assertion);
 
-            return SamlUtilities.GetRequiredAttribute(SAML.Attributes.AssertionId, element);
+            return SamlUtilities.GetRequiredAttribute(SAMLConstants.AttributeNames.AssertionID, element);
         }
 
         private ISecurityTokenCache _cache = null;

@@ -144,7 +144,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 throw new ArgumentNullException("document");
             }
 
-            XmlElement e = SamlUtilities.CreateSamlElement(document, SAML.Elements.Subject);
+            XmlElement e = SamlUtilities.CreateSamlElement(document, SAMLConstants.ElementNames.Subject);
 
             e.AppendChild(this._nameIdentifier.GetXml(document));
             // Confirmation data is written only when not in post mode, matching the lifetime check
@@ -168,7 +168,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 throw new ArgumentNullException("subjectElement");
             }
 
-            SamlUtilities.VerifySamlXmlElement(subjectElement, "subjectElement", SAML.Elements.Subject);
+            SamlUtilities.VerifySamlXmlElement(subjectElement, "subjectElement", SAMLConstants.ElementNames.Subject);
 
             // Clear out anything that is in the local variables
             this.Clear();
@@ -179,14 +179,14 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             {
                 if (node is XmlElement)
                 {
-                    if ((node.LocalName == SAML.Elements.NameIdentifier) &&
-                        (node.NamespaceURI == SAML.SamlNameSpaceUri))
+                    if ((node.LocalName == SAMLConstants.ElementNames.NameIdentifier) &&
+                        (node.NamespaceURI == SAMLConstants.NamespaceURI))
                     {
                         // If there are several NameIdentifier elements the last one wins.
                         this._nameIdentifier = new SamlNameIdentifier(node as XmlElement);
                     }
-                    else if ((node.LocalName == SAML.Elements.SubjectConfirmation) &&
-                                (node.NamespaceURI == SAML.SamlNameSpaceUri))
+                    else if ((node.LocalName == SAMLConstants.ElementNames.SubjectConfirmation) &&
+                                (node.NamespaceURI == SAMLConstants.NamespaceURI))
                     {
                         confirmed = true;
                         this.LoadSubjectConfirmationXml(node as XmlElement);
@@ -196,12 +196,12 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
 
             if (this._nameIdentifier == null)
             {
-                throw SamlUtilities.ElementMissing(SAML.Elements.NameIdentifier, subjectElement);
+                throw SamlUtilities.ElementMissing(SAMLConstants.ElementNames.NameIdentifier, subjectElement);
             }
 
             if (!confirmed)
             {
-                throw SamlUtilities.ElementMissing(SAML.Elements.SubjectConfirmation, subjectElement);
+                throw SamlUtilities.ElementMissing(SAMLConstants.ElementNames.SubjectConfirmation, subjectElement);
             }
         }
 
@@ -216,9 +216,9 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         /// <returns>The subject confirmation as a XmlElement.</returns>
         protected XmlElement GetSubjectConfirmationXml(XmlDocument document)
         {
-            XmlElement e = SamlUtilities.CreateSamlElement(document, SAML.Elements.SubjectConfirmation);
+            XmlElement e = SamlUtilities.CreateSamlElement(document, SAMLConstants.ElementNames.SubjectConfirmation);
 
-            XmlElement con = SamlUtilities.CreateSamlElement(document, SAML.Elements.ConfirmationMethod);
+            XmlElement con = SamlUtilities.CreateSamlElement(document, SAMLConstants.ElementNames.ConfirmationMethod);
 
             con.InnerText = this._confirmationMethod;
 
@@ -239,7 +239,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         /// <returns>The subject confirmation data as a XmlElement.</returns>
         protected XmlNode GetSubjectConfirmationDataXml(XmlDocument document)
         {
-            XmlElement e = SamlUtilities.CreateSamlElement(document, SAML.Elements.SubjectConfirmationData);
+            XmlElement e = SamlUtilities.CreateSamlElement(document, SAMLConstants.ElementNames.SubjectConfirmationData);
             // Times are written in UTC with second precision and invariant culture, e.g. 2:30:05
             // PM local at UTC+1 is written 13:30:05Z.
             e.SetAttribute("NotBefore", this._lifeTime.Created.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", (IFormatProvider)CultureInfo.InvariantCulture));
@@ -258,13 +258,13 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             {
                 if (node is XmlElement)
                 {
-                    if ((node.LocalName == SAML.Elements.ConfirmationMethod) &&
-                        (node.NamespaceURI == SAML.SamlNameSpaceUri))
+                    if ((node.LocalName == SAMLConstants.ElementNames.ConfirmationMethod) &&
+                        (node.NamespaceURI == SAMLConstants.NamespaceURI))
                     {
                         this._confirmationMethod = node.InnerText;
                     }
-                    else if ((node.LocalName == SAML.Elements.SubjectConfirmationData) &&
-                        (node.NamespaceURI == SAML.SamlNameSpaceUri))
+                    else if ((node.LocalName == SAMLConstants.ElementNames.SubjectConfirmationData) &&
+                        (node.NamespaceURI == SAMLConstants.NamespaceURI))
                     {
                         this.LoadLifetimeInfoXml(node as XmlElement);
                     }
@@ -273,7 +273,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
 
             if (this._confirmationMethod == null || this._confirmationMethod.Length == 0)
             {
-                throw SamlUtilities.ElementMissing(SAML.Elements.ConfirmationMethod, element);
+                throw SamlUtilities.ElementMissing(SAMLConstants.ElementNames.ConfirmationMethod, element);
             }
 
             if (this._lifeTime == null && !this._samlPost)
@@ -290,8 +290,8 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         {
             // A missing NotBefore becomes DateTime.MinValue and a missing NotOnOrAfter becomes
             // MaxValue, giving an open-ended lifetime.
-            DateTime notBefore = SamlUtilities.GetUTCDateTimeAttributeAsLocalTime(SAML.Attributes.NotBefore, subjectConfirmationDataElement, DateTime.MinValue);
-            DateTime notOnOrAfter = SamlUtilities.GetUTCDateTimeAttributeAsLocalTime(SAML.Attributes.NotOnOrAfter, subjectConfirmationDataElement, DateTime.MaxValue);
+            DateTime notBefore = SamlUtilities.GetUTCDateTimeAttributeAsLocalTime(SAMLConstants.AttributeNames.NotBefore, subjectConfirmationDataElement, DateTime.MinValue);
+            DateTime notOnOrAfter = SamlUtilities.GetUTCDateTimeAttributeAsLocalTime(SAMLConstants.AttributeNames.NotOnOrAfter, subjectConfirmationDataElement, DateTime.MaxValue);
             this._lifeTime = new LifeTime(notBefore, notOnOrAfter);
         }
 
