@@ -34,6 +34,7 @@ namespace Minerex.Tests
 			{
 				domain.SetData("dir", dir);
 				domain.DoCallBack(action);
+				LastError = (string)domain.GetData("error");
 			}
 			finally
 			{
@@ -41,6 +42,11 @@ namespace Minerex.Tests
 			}
 			return dir;
 		}
+
+		/// <summary>
+		/// What the last domain left in its data slot "error".
+		/// </summary>
+		internal static string LastError { get; private set; }
 
 		internal static string Dir
 		{
