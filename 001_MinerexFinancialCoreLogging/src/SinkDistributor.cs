@@ -40,7 +40,8 @@ namespace Minerex.Financial.Core.Logging
 			ILogQueue queue = logApi.Queue;
 
 			ContextItem context = null;
-			while (running)
+			// After Dispose clears running, the thread still drains what is queued before it ends.
+			while (running || queue.EventCount > 0 || queue.CompletedEventCount > 0)
 			{
 				// Waits only while running and both queues are empty, so a stop pulsed before the
 				// wait is not missed. Producers must pulse the queue object under the same lock,

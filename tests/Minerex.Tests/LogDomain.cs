@@ -34,7 +34,7 @@ namespace Minerex.Tests
 			{
 				domain.SetData("dir", dir);
 				domain.DoCallBack(action);
-				LastError = (string)domain.GetData("error");
+				lastError = (string)domain.GetData("error");
 			}
 			finally
 			{
@@ -46,7 +46,10 @@ namespace Minerex.Tests
 		/// <summary>
 		/// What the last domain left in its data slot "error".
 		/// </summary>
-		internal static string LastError { get; private set; }
+		internal static string LastError { get { return lastError; } }
+
+		[ThreadStatic]
+		private static string lastError;
 
 		internal static string Dir
 		{
