@@ -25,11 +25,16 @@ namespace Minerex.Tests
 				"<?xml version=\"1.0\"?><configuration><configSections><section name=\"{0}\" type=\"Minerex.Financial.Core.Logging.LogConfigurationHandler, Minerex.Financial.Core.Logging\"/></configSections>"
 				+ "<{0}>{1}</{0}>{2}</configuration>", SectionName, sectionBody.Replace("$DIR", dir), otherConfig.Replace("$DIR", dir)));
 
-			AppDomain domain = AppDomain.CreateDomain(dir, null, new AppDomainSetup
+			AppDomain domain;
+			// Mono can fail when tests running in parallel create their first domains at once.
+			lock (typeof(LogDomain))
 			{
-				ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-				ConfigurationFile = config
-			});
+				domain = AppDomain.CreateDomain(dir, null, new AppDomainSetup
+				{
+					ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+					ConfigurationFile = config
+				});
+			}
 			try
 			{
 				domain.SetData("dir", dir);
