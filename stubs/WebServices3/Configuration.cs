@@ -1,3 +1,4 @@
+// Part of the stand-in for Microsoft WSE 3.0 (Microsoft.Web.Services3); see SecurityToken.cs.
 using System;
 using System.Configuration;
 using System.Xml;
