@@ -7,6 +7,7 @@ using Microsoft.Web.Services3.Security;
 using Microsoft.Web.Services3.Security.Cryptography;
 using Microsoft.Web.Services3.Security.Tokens;
 using Minerex.Financial.Security.Principal;
+using Minerex.Financial.Security.WebServices.Security.Token.TF;
 using Minerex.Financial.Security.WebServices.Security.Token.TFSaml;
 using Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties;
 using Xunit;
@@ -91,6 +92,27 @@ namespace Minerex.Tests
 			Assert.Equal("tok-alice", xml.SelectSingleNode("saml:AttributeStatement/saml:Attribute[@AttributeName='Token']/saml:AttributeValue", ns).InnerText);
 			Assert.Equal("alice-orders", xml.SelectSingleNode("saml:AttributeStatement/saml:Attribute[@AttributeName='Target']/saml:AttributeValue", ns).InnerText);
 			Assert.Equal("alice-orders", xml.SelectSingleNode("saml:AttributeStatement/saml:Attribute[@AttributeName='Blocked']/saml:AttributeValue", ns).InnerText);
+		}
+
+		[Fact]
+		public void TokenIssuedForATfOrSamlTokenKeepsItsValidity()
+		{
+			SymmetricKeyAlgorithm key = (SymmetricKeyAlgorithm)KeyAlgorithm.Create("AES128");
+			key.GenerateKey();
+			RequestSecurityToken request = new RequestSecurityToken { AppliesTo = new AppliesTo(new Uri("http://other.example/")) };
+			DateTime created = DateTime.Now.AddMinutes(-5);
+			TFSecurityToken tfToken = new TFSecurityToken(new LifeTime(created, 60)) { Principal = new GenericPrincipal(new GenericIdentity("carol"), null) };
+
+			TFSamlToken fromTf = new TFSamlToken(key, request, new Uri("http://sts.example/issuer"), tfToken);
+			Assert.Equal(created, fromTf.EffectiveTime);
+			Assert.Equal(created.AddSeconds(60), fromTf.ExpirationTime);
+			Assert.Equal(SAMLConstants.Uris.AuthenticationMethodUnspecified, fromTf.AuthenticationMethod);
+			Assert.Equal(0, fromTf.Attributes.Count);
+
+			TFSamlToken alice = Issue("alice", false);
+			TFSamlToken fromSaml = new TFSamlToken(key, request, new Uri("http://sts.example/issuer"), alice);
+			Assert.Same(alice.Conditions, fromSaml.Conditions);
+			Assert.Equal(SAMLConstants.Uris.AuthenticationMethodPassword, fromSaml.AuthenticationMethod);
 		}
 
 		[Fact]
