@@ -25,10 +25,7 @@ namespace Microsoft.Web.Services3.Security
 
 		public SecurityFault(string message, XmlQualifiedName code, Exception innerException) : base(message, innerException)
 		{
-			Code = code;
 		}
-
-		public XmlQualifiedName Code { get; private set; }
 	}
 
 	public class KeyIdentifier

@@ -66,10 +66,7 @@ namespace Microsoft.Web.Services3.Security.Tokens
 
 		public TrustFault(string message, XmlQualifiedName code, Exception innerException) : base(message, innerException)
 		{
-			Code = code;
 		}
-
-		public XmlQualifiedName Code { get; private set; }
 	}
 }
 
