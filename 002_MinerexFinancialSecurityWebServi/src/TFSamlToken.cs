@@ -406,7 +406,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             }
             if (null != _subject && null != _attributeSubject && !_subject.Equals(_attributeSubject))
             {
-                throw new SecurityFormatException(string.Format(string.Format(Resources.SubjectXmlError), "AuthenticationStatement", "AttributeStatement", "Subject"));
+                throw new SecurityFormatException(string.Format(Resources.SubjectXmlError, "AuthenticationStatement", "AttributeStatement", "Subject"));
             }
 
             if (_tokenIssuer == null)
@@ -802,11 +802,11 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             // Load the subject locality information
             foreach (XmlAttribute attr in subjectLocalityElement.Attributes)
             {
-                if (attr.LocalName == "IPAddress" && attr.NamespaceURI == "urn:oasis:names:tc:SAML:1.0:assertion")
+                if (attr.LocalName == "IPAddress" && attr.NamespaceURI.Length == 0)
                 {
                     _ipAddress = attr.Value;
                 }
-                else if (attr.LocalName == "DNSAddress" && attr.NamespaceURI == "urn:oasis:names:tc:SAML:1.0:assertion")
+                else if (attr.LocalName == "DNSAddress" && attr.NamespaceURI.Length == 0)
                 {
                     _dnsAddress = attr.Value;
                 }

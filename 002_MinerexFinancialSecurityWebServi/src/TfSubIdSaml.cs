@@ -267,7 +267,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             if (_subject != null && _subject != null && !_subject.Equals(_subject))
             {
                 throw new SecurityFormatException(string.Format(
-                                                       string.Format(Resources.SubjectXmlError),
+                                                       Resources.SubjectXmlError,
                                                        SAMLConstants.ElementNames.AuthenticationStatement,
                                                        SAMLConstants.ElementNames.AttributeStatement,
                                                        SAMLConstants.ElementNames.Subject));
@@ -646,76 +646,82 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         {
             X509Store store = new X509Store(_storeName, _storeLocation);
 
-            store.Open(OpenFlags.OpenExistingOnly);
-
-            foreach (KeyInfoX509Data x509Data in ki)
+            try
             {
-                if (x509Data.SubjectKeyIds != null)
-                {
-                    foreach (byte[] ski in x509Data.SubjectKeyIds)
-                    {
-                        byte[] shortKeyId = new byte[20];
-                        Array.Copy(ski, (ski.GetLength(0) - 20), shortKeyId, 0, 20);
-                        X509SubjectKeyIdentifierExtension extension = new X509SubjectKeyIdentifierExtension(shortKeyId, true);
-                        X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindBySubjectKeyIdentifier, extension.SubjectKeyIdentifier, false);
+                store.Open(OpenFlags.OpenExistingOnly);
 
-                        if (certColl.Count > 0)
+                foreach (KeyInfoX509Data x509Data in ki)
+                {
+                    if (x509Data.SubjectKeyIds != null)
+                    {
+                        foreach (byte[] ski in x509Data.SubjectKeyIds)
                         {
-                            return certColl[0];
+                            byte[] shortKeyId = new byte[20];
+                            Array.Copy(ski, (ski.GetLength(0) - 20), shortKeyId, 0, 20);
+                            X509SubjectKeyIdentifierExtension extension = new X509SubjectKeyIdentifierExtension(shortKeyId, true);
+                            X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindBySubjectKeyIdentifier, extension.SubjectKeyIdentifier, false);
+
+                            if (certColl.Count > 0)
+                            {
+                                return certColl[0];
+                            }
+                        }
+                    }
+
+                    if (x509Data.Certificates != null)
+                    {
+                        foreach (X509Certificate2 cert in x509Data.Certificates)
+                        {
+                            X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindByThumbprint, cert.Thumbprint, false);
+                            if (certColl.Count > 0)
+                            {
+                                return certColl[0];
+                            }
+                        }
+                    }
+
+                    if (x509Data.IssuerSerials != null)
+                    {
+                        foreach (X509IssuerSerial issuerSerial in x509Data.IssuerSerials)
+                        {
+                            X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindByIssuerDistinguishedName, issuerSerial.IssuerName, false);
+                            if (certColl.Count < 1)
+                            {
+                                certColl = store.Certificates.Find(X509FindType.FindByIssuerName, issuerSerial.IssuerName, false);
+                            }
+
+                            certColl = certColl.Find(X509FindType.FindBySerialNumber, issuerSerial.SerialNumber, false);
+                            if (certColl.Count > 0)
+                            {
+                                return certColl[0];
+                            }
+                        }
+                    }
+
+                    if (x509Data.SubjectNames != null)
+                    {
+                        foreach (string subjectName in x509Data.SubjectNames)
+                        {
+                            X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, subjectName, false);
+                            if (certColl.Count > 0)
+                            {
+                                return certColl[0];
+                            }
+                            certColl = store.Certificates.Find(X509FindType.FindBySubjectName, subjectName, false);
+                            if (certColl.Count > 0)
+                            {
+                                return certColl[0];
+                            }
+
                         }
                     }
                 }
-
-                if (x509Data.Certificates != null)
-                {
-                    foreach (X509Certificate2 cert in x509Data.Certificates)
-                    {
-                        X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindByThumbprint, cert.Thumbprint, false);
-                        if (certColl.Count > 0)
-                        {
-                            return certColl[0];
-                        }
-                    }
-                }
-
-                if (x509Data.IssuerSerials != null)
-                {
-                    foreach (X509IssuerSerial issuerSerial in x509Data.IssuerSerials)
-                    {
-                        X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindByIssuerDistinguishedName, issuerSerial.IssuerName, false);
-                        if (certColl.Count < 1)
-                        {
-                            certColl = store.Certificates.Find(X509FindType.FindByIssuerName, issuerSerial.IssuerName, false);
-                        }
-
-                        certColl = certColl.Find(X509FindType.FindBySerialNumber, issuerSerial.SerialNumber, false);
-                        if (certColl.Count > 0)
-                        {
-                            return certColl[0];
-                        }
-                    }
-                }
-
-                if (x509Data.SubjectNames != null)
-                {
-                    foreach (string subjectName in x509Data.SubjectNames)
-                    {
-                        X509Certificate2Collection certColl = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, subjectName, false);
-                        if (certColl.Count > 0)
-                        {
-                            return certColl[0];
-                        }
-                        certColl = store.Certificates.Find(X509FindType.FindBySubjectName, subjectName, false);
-                        if (certColl.Count > 0)
-                        {
-                            return certColl[0];
-                        }
-
-                    }
-                }
+                throw new CryptographicException("Unable to locate certificate for KeyInfo clause");
             }
-            store.Close();
-            throw new CryptographicException("Unable to locate certificate for KeyInfo clause");
+            finally
+            {
+                store.Close();
+            }
         }
 
         /// <summary>
