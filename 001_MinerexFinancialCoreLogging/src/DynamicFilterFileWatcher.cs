@@ -53,9 +53,9 @@ namespace Minerex.Financial.Core.Logging
 			
 			try
 			{
-				// Shared read access lets the writing program keep the file open; if the open
-				// fails, the update is skipped until the next change.
-				fs = new FileStream(_file, FileMode.Open, FileAccess.Read, FileShare.Read);
+				// Sharing read and write access lets the writing program keep the file open; if
+				// the open fails, the update is skipped until the next change.
+				fs = new FileStream(_file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				stream = new StreamReader(fs);
 			}
 			catch (Exception e2)

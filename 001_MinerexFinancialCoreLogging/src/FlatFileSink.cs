@@ -114,9 +114,10 @@ namespace Minerex.Financial.Core.Logging
 			curMessage.Length = 0;
 
 			// The gap line reports how many messages were dropped, using the configured time
-			// format.
+			// format, and the process it belongs to.
 			curMessage.Append("GapMsg").Append(separator).Append(gapTime.ToString(timeFormat, DateTimeFormatInfo.InvariantInfo)).Append(separator)
-				.Append("# of Messages dropped=").Append(gapCount.ToString(NumberFormatInfo.InvariantInfo)).Append(separator);
+				.Append("# of Messages dropped=").Append(gapCount.ToString(NumberFormatInfo.InvariantInfo)).Append(separator)
+				.Append(ProcIdStr).Append(procId).Append(separator);
 		}	
 	
 		public override void StartMessage(ILogEvent eventObj, string procId, DateTime startTime)

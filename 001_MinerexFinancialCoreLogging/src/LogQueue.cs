@@ -69,10 +69,12 @@ namespace Minerex.Financial.Core.Logging
 		/// </summary>
 		internal void ResetGapStats()
 		{						
-			// This runs without taking the lock, unlike the queue operations.
-			numQueueEventFails = 0;
-			previousQueueEventFails = 0;
-			lastGapCount = 0;
+			lock (this)
+			{
+				numQueueEventFails = 0;
+				previousQueueEventFails = 0;
+				lastGapCount = 0;
+			}
 		}		
 
 		#region Execution queue		
