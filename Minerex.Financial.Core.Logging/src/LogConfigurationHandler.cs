@@ -230,10 +230,9 @@ namespace Minerex.Financial.Core.Logging
 		private void ParseErrorLogSettings(XmlNodeList paramNodes)
 		{
 			string errFile = string.Empty;
-			// The default size is 5 MB (5 * 1024 * 1024 = 5,242,880); there is one rollover by
-			// default.
-			int fileSize = 1024*1024*5;
-			int numRollovers = 1;
+			// The defaults are those of the file sinks: 5 MB and one rollover.
+			int fileSize = LogSinksSectionHandler.DefaultMaxFileSize;
+			int numRollovers = LogSinksSectionHandler.DefaultMaxRollovers;
 
 			XmlElement element = null;
 			string paramName = string.Empty;
