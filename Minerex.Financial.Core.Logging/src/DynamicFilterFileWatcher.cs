@@ -9,14 +9,14 @@ namespace Minerex.Financial.Core.Logging
 	/// </summary>
 	internal class DynamicFilterFileWatcher : IDisposable
 	{
-		private SinkDistributor _sinkD = null;
+		private SinkDistributor _distributor = null;
 		private string _file = string.Empty;
 		private FileSystemWatcher _watcher = null;
 		private LogConfigSettings _configSettings = null;
 
 		public DynamicFilterFileWatcher(LogConfigSettings configSettings, SinkDistributor distributor)
 		{
-			_sinkD = distributor;
+			_distributor = distributor;
 			_file = configSettings.DynamicFilterUpdateFile;
 			_configSettings = configSettings;
 
@@ -72,7 +72,7 @@ namespace Minerex.Financial.Core.Logging
 				// logged, not thrown, because this runs on a watcher thread.
 				content = stream.ReadToEnd();
 				stream.Close();
-				_sinkD.DistributeFilterUpdate(content);
+				_distributor.DistributeFilterUpdate(content);
 			}
 			catch (Exception e3)
 			{
