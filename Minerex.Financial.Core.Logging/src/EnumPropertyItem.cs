@@ -49,7 +49,7 @@ namespace Minerex.Financial.Core.Logging
 		/// <param name="sink">The log distributor</param>
 		internal override void Persist(ILogSinkDistributor sink)
 		{
-			((ILogSink)sink).Add(PropertyName, _propertyValue, PropertySeqNum);
+			sink.Add(PropertyName, _propertyValue, PropertySeqNum);
 		}
 
 		internal override string GetValueAsString()

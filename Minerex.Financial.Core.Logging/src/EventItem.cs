@@ -8,7 +8,7 @@ using Minerex.Financial.Core.Logging.Common;
 namespace Minerex.Financial.Core.Logging
 {
 	[Serializable]
-	internal partial class EventItem : ContextItem, ISerializable
+	internal class EventItem : ContextItem, ISerializable
 	{
 
 		#region Constructor
@@ -32,14 +32,14 @@ namespace Minerex.Financial.Core.Logging
 
 			// The process message id is stamped on every event so entries can be grouped by the
 			// process that wrote them.
-			processId = ((ProcessEventItem)ProcessEventItem.Singleton).GetProcessMessageId();
+			processId = ProcessEventItem.Singleton.GetProcessMessageId();
 
 			LinkEventAndFoldProperties();
 		}
 
 		// for deserialization
 		private EventItem(SerializationInfo info, StreamingContext context)
-			: this((string)info.GetString("LogLinkInfo"))
+			: this(info.GetString("LogLinkInfo"))
 		{
 		}
 
@@ -168,7 +168,7 @@ namespace Minerex.Financial.Core.Logging
 			{
                 if (displayId == string.Empty)
                 {
-                    string hostName = ((ProcessEventItem)ProcessEventItem.Singleton).HostName;
+                    string hostName = ProcessEventItem.Singleton.HostName;
                     
                     int index = hostName.IndexOf('.');
                     if (index != -1)
@@ -556,7 +556,7 @@ namespace Minerex.Financial.Core.Logging
 		{
 			sink.SinkDistributionList = GetFilteredSinks();
 
-			sink.StartMessage(this as ILogEvent, ((ProcessEventItem)ProcessEventItem.Singleton).GetProcessMessageId(), _gmtStart);	
+			sink.StartMessage(this, ProcessEventItem.Singleton.GetProcessMessageId(), _gmtStart);	
 
 			if (Properties != null)
 			{
@@ -636,7 +636,7 @@ namespace Minerex.Financial.Core.Logging
 		{			
 			sink.SinkDistributionList = GetFilteredSinks();
             
-			sink.StartMessage(this as ILogEvent, ((ProcessEventItem)ProcessEventItem.Singleton).GetProcessMessageId(), _gmtStart);	
+			sink.StartMessage(this, ProcessEventItem.Singleton.GetProcessMessageId(), _gmtStart);	
 
 			sink.EndMessage();			
 		}

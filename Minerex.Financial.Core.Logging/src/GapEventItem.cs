@@ -68,11 +68,10 @@ namespace Minerex.Financial.Core.Logging
 		{
 			sink.SinkDistributionList = GetFilteredSinks();
 
-			ILogSink logSink = (ILogSink)sink;
 			// Linking to the process message id lets the gap notice be matched with its process
 			// record.
-			logSink.StartGapMessage(Id, GapCount, gapTime, ProcessEventItem.Singleton.GetProcessMessageId());
-			logSink.EndMessage();
+			sink.StartGapMessage(Id, GapCount, gapTime, ProcessEventItem.Singleton.GetProcessMessageId());
+			sink.EndMessage();
 		}
 
 		#endregion

@@ -23,12 +23,11 @@ namespace Minerex.Financial.Core.Logging
 		{
 			try
 			{
-				_loggerApi = (ILoggerApi)LogApi.Singleton().LoggerApi;
-				_configSettings = (LogConfigSettings)LogApi.Singleton().ConfigSettings;
+				_loggerApi = LogApi.Singleton().LoggerApi;
+				_configSettings = LogApi.Singleton().ConfigSettings;
 				// Logging is started before the sink check, so even with no sinks configured the
 				// start call has already been made.
 				_loggerApi.StartLogging(null, _configSettings.ApplicationName, _configSettings.ApplicationVersion); 
-				ILogSinkDistributor distributor =  LogApi.Singleton().LogSinkDistributor;
 				// With no configured sinks, logging is turned off, every API call becomes a no-op,
 				// and IsInit reports false.
 				if (_configSettings == null || _configSettings.ConfiguredSinks == null || _configSettings.ConfiguredSinks.Count == 0)

@@ -235,7 +235,7 @@ namespace Minerex.Financial.Core.Logging
 			// it to decide where the message goes.
 			sink.SinkDistributionList = GetFilteredSinks();
 			
-			((ILogSink)sink).StartProcessMessage(GetProcessMessageId(), _gmtStart);
+			sink.StartProcessMessage(GetProcessMessageId(), _gmtStart);
 			LogConfigSettings settings = LogApi.Singleton().ConfigSettings;
 			IContextBuilderApi ctxtApi = LogApi.Singleton().ContextApi;
 			// The core properties are chained onto the configured process properties, so they
@@ -254,9 +254,9 @@ namespace Minerex.Financial.Core.Logging
 			
 			// A MinValue end time means Complete has not run, so a start-only record is written.
 			if (_gmtEnd != DateTime.MinValue)
-				((ILogSink)sink).SetEndTime(_gmtEnd);
+				sink.SetEndTime(_gmtEnd);
 
-			((ILogSink)sink).EndMessage();
+			sink.EndMessage();
 		}
 
 		#endregion

@@ -204,9 +204,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartEventMessage(msgId, eventCode, eventCodeStr , category, startTime, tranId, procId);
 			}
 		}
@@ -218,9 +217,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartEventMessage(msgId, eventCode, eventCodeStr , category, startTime, 
 											tranId, procId, previousId);
 			}
@@ -231,9 +229,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartEndTimeMessage(eventCode, eventCodeStr, id);
 			}
 		}
@@ -243,9 +240,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartProcessMessage(id, startTime);
 			}
 		}
@@ -255,9 +251,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartGapMessage(msgId, gapCount, gapTime, procId);
 			}
 		}
@@ -267,9 +262,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.StartMessage(eventObj, procId, startTime);
 			}
 		}
@@ -279,9 +273,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.SetEndTime(endTime);
 			}
 		}
@@ -291,9 +284,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.Add(propertyName, propertyValue, seqNum);
 			}
 		}
@@ -303,9 +295,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.Add(propertyName, propertyValue, seqNum);
 			}
 		}
@@ -315,9 +306,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.Add(propertyName, propertyValue, seqNum);
 			}
 		}
@@ -327,9 +317,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.Add(propertyName, propertyValue, seqNum);
 			}
 		}
@@ -339,9 +328,8 @@ namespace Minerex.Financial.Core.Logging
 			if (filteredSinks == null) 
 				return;
 			
-			foreach (object obj in filteredSinks)
+			foreach (ILogSink filterSink in filteredSinks)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.EndMessage();
 			}
 		}
@@ -353,9 +341,8 @@ namespace Minerex.Financial.Core.Logging
 			if (cs.ConfiguredSinks == null) 
 				return;
 
-			foreach (object obj in cs.ConfiguredSinks.Values)
+			foreach (ILogSink filterSink in cs.ConfiguredSinks.Values)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				filterSink.Flush();
 			}
 		}
@@ -383,9 +370,8 @@ namespace Minerex.Financial.Core.Logging
 			if (logApi.ConfigSettings.ConfiguredSinks == null) 
 				return;
 
-			foreach (object obj in logApi.ConfigSettings.ConfiguredSinks.Values)
+			foreach (ILogSink filterSink in logApi.ConfigSettings.ConfiguredSinks.Values)
 			{
-				ILogSink filterSink = (ILogSink)obj;
 				// Flushed before dispose so buffered output is written out.
 				filterSink.Flush();
 				filterSink.Dispose();

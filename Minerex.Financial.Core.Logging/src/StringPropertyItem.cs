@@ -40,7 +40,7 @@ namespace Minerex.Financial.Core.Logging
 			else
 			{
 				// A null name is stored as an empty string and marked with InternalProperty.Null.
-				_propertyEnum = (Enum)InternalProperty.Null;
+				_propertyEnum = InternalProperty.Null;
 				_propertyStr = String.Empty;
 			}
 		}
@@ -52,12 +52,12 @@ namespace Minerex.Financial.Core.Logging
 			if (property != null)
 			{
 				_propertyStr = property;
-				_propertyEnum =(Enum)InternalProperty.String;
+				_propertyEnum = InternalProperty.String;
 			}
 			else
 			{
 				_propertyStr = String.Empty;
-				_propertyEnum = (Enum)InternalProperty.Null;
+				_propertyEnum = InternalProperty.Null;
 			}
 		}
 
