@@ -32,13 +32,13 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Configura
 
         //member reference allowCachingToken
         ConfigurationProperty _allowCachingToken = new ConfigurationProperty(
-            "allowCachingToken", typeof(bool), (Object)true,
+            "allowCachingToken", typeof(bool), true,
             ConfigurationPropertyOptions.None
         );
 
         //member reference ttlInSeconds
         ConfigurationProperty _ttlInSeconds = new ConfigurationProperty(
-            "ttlInSeconds", typeof(int), (Object)300,
+            "ttlInSeconds", typeof(int), 300,
             ConfigurationPropertyOptions.None
         );
 
@@ -50,7 +50,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Configura
 
         //member reference identityInAttributes
         ConfigurationProperty _identityInAttributes = new ConfigurationProperty(
-            "identityInAttributes", typeof(bool), (Object)true
+            "identityInAttributes", typeof(bool), true
         );
 
         //member reference properties
@@ -210,7 +210,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Configura
         internal Boolean Contains(EndpointReference endpoint)
         {
             // Presence means Item found an entry whose uri equals the endpoint address.
-            return ((Item(endpoint) != null) ? true : false);
+            return Item(endpoint) != null;
         }
 
         //retrieve object by endpoint address
@@ -227,7 +227,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Configura
                 }
             }
 
-            return (ServiceTokenConfiguration)null;
+            return null;
         }
     }
 
