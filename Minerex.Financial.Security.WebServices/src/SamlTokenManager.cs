@@ -119,7 +119,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         {
             get
             {
-                return "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1";
+                return WSTrustSaml.TokenTypes.SAMLAssertion;
             }
         }
 
@@ -423,7 +423,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                         "The request is invalid or malformed",
                         TrustFault.InvalidRequestCode,
                         new Exception(
-                            Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties.Resources.SamlNameIdentifierInvalidValue)
+                            Properties.Resources.SamlNameIdentifierInvalidValue)
                         );
                 }
 
@@ -493,7 +493,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             // At least one attribute value is required
             if (values.Count == 0)
             {
-                throw new Microsoft.Web.Services3.Security.SecurityFormatException(
+                throw new SecurityFormatException(
                     String.Format(Properties.Resources.AttributeXmlError,
                     attributeName, attributeNamespace
                     )
@@ -607,7 +607,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 {
                     SecurityTokenReference str = clause as SecurityTokenReference;
 
-                    if ((str.KeyIdentifier != null) && (str.KeyIdentifier.ValueType == "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1"))
+                    if ((str.KeyIdentifier != null) && (str.KeyIdentifier.ValueType == SAMLConstants.KeyIdentifier.SAMLAssertionValueType))
                     {
                         // Look in the cache first
                         token = this.TokenCache[str.KeyIdentifier.Identifier] as TFSamlToken;

@@ -115,18 +115,18 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         {
             if (this._confirmationMethod == null || this._confirmationMethod.Length == 0)
             {
-                throw new Microsoft.Web.Services3.Security.SecurityFormatException(Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties.Resources.SamlSubjectMissingConfirmationMethod);
+                throw new SecurityFormatException(Properties.Resources.SamlSubjectMissingConfirmationMethod);
             }
 
             if (this._nameIdentifier == null)
             {
-                throw new Microsoft.Web.Services3.Security.SecurityFormatException(Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties.Resources.SamlSubjectNameMissing);
+                throw new SecurityFormatException(Properties.Resources.SamlSubjectNameMissing);
             }
 
             // A missing lifetime is allowed only in post mode.
             if (this._lifeTime == null && !this._samlPost)
             {
-                throw new Microsoft.Web.Services3.Security.SecurityFormatException(Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties.Resources.SamlSubjectMissingConfirmationData);
+                throw new SecurityFormatException(Properties.Resources.SamlSubjectMissingConfirmationData);
             }
 
             this._nameIdentifier.CheckValid();
@@ -242,8 +242,8 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             XmlElement e = SamlUtilities.CreateSamlElement(document, SAMLConstants.ElementNames.SubjectConfirmationData);
             // Times are written in UTC with second precision and invariant culture, e.g. 2:30:05
             // PM local at UTC+1 is written 13:30:05Z.
-            e.SetAttribute("NotBefore", this._lifeTime.Created.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", (IFormatProvider)CultureInfo.InvariantCulture));
-            e.SetAttribute("NotOnOrAfter", this._lifeTime.Expires.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", (IFormatProvider)CultureInfo.InvariantCulture));
+            e.SetAttribute("NotBefore", this._lifeTime.Created.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+            e.SetAttribute("NotOnOrAfter", this._lifeTime.Expires.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             return e;
         }
 
@@ -278,7 +278,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
 
             if (this._lifeTime == null && !this._samlPost)
             {
-                throw new Microsoft.Web.Services3.Security.SecurityFormatException("Could not parse <SubjectConfirmationData> element in SamlToken.");
+                throw new SecurityFormatException("Could not parse <SubjectConfirmationData> element in SamlToken.");
             }
         }
 

@@ -11,6 +11,7 @@ using Microsoft.Web.Services3.Security;
 using Microsoft.Web.Services3.Security.Cryptography;
 using Microsoft.Web.Services3.Security.Tokens;
 using Microsoft.Web.Services3.Xml;
+using Minerex.Financial.Security.Principal;
 using Minerex.Financial.Security.WebServices.Security.Token.TFSaml.Properties;
 
 namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
@@ -21,7 +22,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             RequestSecurityToken rst,
             Uri tokenIssuer,
             SecurityToken baseToken)
-            : base("http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1")
+            : base(WSTrustSaml.TokenTypes.SAMLAssertion)
         {
             _profile = _stm.GetSamlTokenProfile(key, rst);
             _conditions = _stm.GetSamlConditions(key, rst, baseToken);
@@ -41,7 +42,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             Uri tokenIssuer,
             SecurityToken baseToken,
             SecurityToken signingToken)
-            : base("http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1")
+            : base(WSTrustSaml.TokenTypes.SAMLAssertion)
         {
             _profile = _stm.GetSamlTokenProfile(key, rst);
             _conditions = _stm.GetSamlConditions(key, rst, baseToken);
@@ -58,13 +59,13 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
         }
 
         public TFSamlToken(XmlElement element)
-            : base("http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1")
+            : base(WSTrustSaml.TokenTypes.SAMLAssertion)
         {
             LoadXml(element);
         }
 
 
-        private static SamlTokenManager _stm = (SamlTokenManager)SecurityTokenManager.GetSecurityTokenManagerByTokenType("http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1");
+        private static SamlTokenManager _stm = (SamlTokenManager)SecurityTokenManager.GetSecurityTokenManagerByTokenType(WSTrustSaml.TokenTypes.SAMLAssertion);
 
         ////////////////////
         //// PROPERTIES ////
@@ -166,7 +167,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 }
                 else if (null != _proofToken && null != _proofToken.KeyBytes)
                 {
-                    _proofKey = SecurityTokenManager.CreateTokenKeyAlgorithm("http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1", typeof(SymmetricKeyAlgorithm)) as SymmetricKeyAlgorithm;
+                    _proofKey = SecurityTokenManager.CreateTokenKeyAlgorithm(WSTrustSaml.TokenTypes.SAMLAssertion, typeof(SymmetricKeyAlgorithm)) as SymmetricKeyAlgorithm;
                     (_proofKey as SymmetricKeyAlgorithm).KeyBytes = _proofToken.KeyBytes;
                     return _proofKey;
                 }
@@ -204,7 +205,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             {
                 if (null == _keyIdentifier)
                 {
-                    _keyIdentifier = new KeyIdentifier(AssertionID, "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1");
+                    _keyIdentifier = new KeyIdentifier(AssertionID, SAMLConstants.KeyIdentifier.SAMLAssertionValueType);
                 }
                 return _keyIdentifier; 
             }
@@ -311,7 +312,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
 
         public override string TokenType
         {
-            get { return "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV1.1"; }
+            get { return WSTrustSaml.TokenTypes.SAMLAssertion; }
         }
 
 
@@ -524,7 +525,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 if (child is XmlElement)
                 {
                     // Make sure node is SAML assertion element
-                    if (child.NamespaceURI != "urn:oasis:names:tc:SAML:1.0:assertion")
+                    if (child.NamespaceURI != SAMLConstants.NamespaceURI)
                     {
                         //Ignore Signature Elements
                         continue;
@@ -669,7 +670,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
             {
                 if (node is XmlElement)
                 {
-                    if (node.LocalName == "Profile" && node.NamespaceURI == "urn:oasis:names:tc:SAML:1.0:assertion")
+                    if (node.LocalName == "Profile" && node.NamespaceURI == SAMLConstants.NamespaceURI)
                     {
                         _profile = ((XmlElement)node).InnerText;
                         break;
@@ -686,7 +687,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 if (childNode is XmlElement)
                 {
                     //Ignore Signature Elements
-                    if (childNode.NamespaceURI != "urn:oasis:names:tc:SAML:1.0:assertion")
+                    if (childNode.NamespaceURI != SAMLConstants.NamespaceURI)
                     {
                         continue;
                     }
@@ -719,7 +720,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 if (childNode is XmlElement)
                 {
                     //Ignore Signature Elements
-                    if (childNode.NamespaceURI != "urn:oasis:names:tc:SAML:1.0:assertion")
+                    if (childNode.NamespaceURI != SAMLConstants.NamespaceURI)
                     {
                         continue;
                     }
@@ -835,10 +836,10 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                     TrustFault.InvalidRequestCode,
                     new Exception(Resources.TokenIdentityMissing));
             }
-            if (baseToken.Identity is Minerex.Financial.Security.Principal.IStsIdentity && ((Minerex.Financial.Security.Principal.IStsIdentity)baseToken.Identity).SubIdSpecified)
+            if (baseToken.Identity is IStsIdentity && ((IStsIdentity)baseToken.Identity).SubIdSpecified)
             {
                 _format = "http://schemas.minerex.com/20070607/SAML/Subject/SubId";
-                _value = ((Minerex.Financial.Security.Principal.IStsIdentity)baseToken.Identity).SubId;
+                _value = ((IStsIdentity)baseToken.Identity).SubId;
             }
             else
             {
