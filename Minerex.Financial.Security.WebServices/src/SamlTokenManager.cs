@@ -214,7 +214,7 @@ namespace Minerex.Financial.Security.WebServices.Security.Token.TFSaml
                 string appliesToValue = (appliesTo.EndpointReference.Address as OpenAttributeUriElement).Value.AbsoluteUri;
                 // The appSettings key is the absolute URI of the AppliesTo address, and its value
                 // is an assembly-qualified type name implementing ISamlAttributeProvider.
-                string providerType = System.Configuration.ConfigurationManager.AppSettings[appliesToValue];
+                string providerType = ConfigurationManager.AppSettings[appliesToValue];
 
                 //no attribute provider configured
                 if (providerType == null)
